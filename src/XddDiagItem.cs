@@ -295,14 +295,14 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
                 // create new EventArgs and fire event
                 SdalMCEventArgs diagEventArgs = new SdalMCEventArgs(m_AttributeName, m_CachedAttributeValue,
                                                                 MCGenericNodeHelper.Instance.EventCounter,
-                                                                OnlineErrorState.NoError, AttributeOrigin.OnlineAccess, 0,
+                                                                (m_ErrorCode >= 0) ? OnlineErrorState.NoError : OnlineErrorState.UnknownError,
+                                                                AttributeOrigin.OnlineAccess, (m_ErrorCode >= 0) ? 0 : m_ErrorCode,
                                                                 (Int32)AttributeCharacteristic.SupportingMultipleLanguages +
                                                                 (Int32)AttributeCharacteristic.SupportingModuleAttributes +
                                                                 (Int32)AttributeCharacteristic.SupportingParameter);
 
                 // The event is fired on a thread-pool thread through BeginInvoke, so a caller that
-                // subscribes right after StartReading still receives it. It always reports
-                // NoError, whatever the read returned.
+                // subscribes right after StartReading still receives it.
                 FireJustOneUpdateEvent fireEvent = new FireJustOneUpdateEvent(FireSingleEvent);
                 // Fire event via a delegate
                 fireEvent.BeginInvoke(diagEventArgs, null, null);
