@@ -49,7 +49,7 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
         /// <param name="attributeEventHandler">The attribute event handler.</param>
         protected void AsynchGetAttributeEvent(SdalMCEventArgs eventArgs, EventHandler<AcfOnlineAccessEventArgsBase> attributeEventHandler)
         {
-            attributeEventHandler?.Invoke(this, eventArgs);
+            attributeEventHandler(this, eventArgs);
         }
     }
 }
