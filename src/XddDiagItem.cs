@@ -155,7 +155,8 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
                 {
                     // Without subscribers, the cache and timestamp are not updated, so the first
                     // subscriber gets an event on the next callback.
-                    if (AttributeChangedEvent != null)
+                    EventHandler<AcfOnlineAccessEventArgsBase> attributeChanged = AttributeChangedEvent;
+                    if (attributeChanged != null)
                     {
                         SdalMCEventArgs eventArgs = null;
                         // A failed read still sends the converted value, together with
@@ -178,7 +179,7 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
                                                             (Int32)AttributeCharacteristic.SupportingModuleAttributes +
                                                             (Int32)AttributeCharacteristic.SupportingParameter);
                         }
-                        AttributeChangedEvent(this as Object, eventArgs);
+                        attributeChanged(this as Object, eventArgs);
                         // The cache is updated only after the handlers return, so a throwing
                         // handler leaves the cache stale and the event fires again next cycle.
                         m_CachedAttributeValue = attributeData;
@@ -190,9 +191,10 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
 
         private void FireSingleEvent(SdalMCEventArgs args)
         {
-            if (AttributeChangedEvent != null && args != null)
+            EventHandler<AcfOnlineAccessEventArgsBase> attributeChanged = AttributeChangedEvent;
+            if (attributeChanged != null && args != null)
             {
-                AttributeChangedEvent(this as Object, args);
+                attributeChanged(this as Object, args);
             }
         }
         #region IDiagnosisItem Members
@@ -270,18 +272,21 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
                 if (!m_IsReading)
                 {
                     CEddOMApiWrapper.EDD_StartRead(this.m_EDDHandle, diagAttributes, null, ref this.m_ReadOrderID);
-                    // A single retry. If it fails too, the notify is still registered and
-                    // m_IsReading becomes true.
+                    // A single retry. If it fails too, nothing is registered and the next start tries
+                    // again.
                     if (this.m_ReadOrderID == System.UIntPtr.Zero)
                     {
                         // second try
                         CEddOMApiWrapper.EDD_StartRead(this.m_EDDHandle, diagAttributes, null, ref this.m_ReadOrderID);
                     }
 
-                    // The notification is tied to the first menu variable only, and StopReading
-                    // must unregister that same variable.
-                    CEddOMApiWrapper.EDD_RegisterAttributeChangedNotify(CallbackAttributeChanged, this.m_EDDHandle, diagAttributes[0]);
-                    m_IsReading = true;
+                    if (this.m_ReadOrderID != System.UIntPtr.Zero)
+                    {
+                        // The notification is tied to the first menu variable only, and StopReading
+                        // must unregister that same variable.
+                        CEddOMApiWrapper.EDD_RegisterAttributeChangedNotify(CallbackAttributeChanged, this.m_EDDHandle, diagAttributes[0]);
+                        m_IsReading = true;
+                    }
                 }
             }
             else

@@ -130,7 +130,7 @@ namespace Siemens.Automation.Edd.Base.EddOMApiWrapper
             return 0;
         }
 
-        /// <summary>Records a read order for <paramref name="variables"/> under a new id.</summary>
+        /// <summary>Records a read order for <paramref name="variables"/> under a new id, or gives id zero when the drive lacks one of them.</summary>
         public static int EDD_StartRead(uint handle, List<string> variables, object userData, ref UIntPtr readOrderId)
         {
             EddInstance drive = EddInstance.Find(handle);
@@ -140,6 +140,11 @@ namespace Siemens.Automation.Edd.Base.EddOMApiWrapper
             }
             lock (drive)
             {
+                if (!variables.All(drive.Variables.ContainsKey))
+                {
+                    readOrderId = UIntPtr.Zero;
+                    return NotFound;
+                }
                 readOrderId = new UIntPtr(++drive.LastReadOrder);
                 drive.ReadOrders[readOrderId] = variables.ToList();
                 return 0;

@@ -135,6 +135,18 @@ public class NodeTests
     }
 
     [Fact]
+    public void ARefusedReadOrderIsRetriedOnTheNextStart()
+    {
+        m_Drive.Variables.Remove("v_DiagComponentStateDetail");
+        StartCookie(m_ControlUnit, "DiagComponentStateDetail");
+        Assert.Empty(m_Drive.Notifications);
+        m_Drive.Variables["v_DiagComponentStateDetail"] = (ushort)5;
+        StartCookie(m_ControlUnit, "DiagComponentStateDetail");
+        Assert.Single(m_Drive.ReadOrders);
+        Assert.Single(m_Drive.Notifications);
+    }
+
+    [Fact]
     public void EndGetAttributeOfTheLastClientStopsTheReadOrder()
     {
         IOnlineAccessCookie cookie = StartCookie(m_ControlUnit, "DiagComponentStateDetail");
