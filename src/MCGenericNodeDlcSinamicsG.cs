@@ -311,25 +311,25 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
             // when one was found.
             eddOmHandle = ObjectBinder.Instance.GetEddOmHandle(coreObjectService.CoreObject);
 
-            DiagnosisItemAttribute ownCompareWithDlc;
+            DiagnosisItemAttribute diagnosisItemAttribute;
             // Unknown attribute names share the None slot, so all of them on one object map to a
             // single identifier and reuse the same diagnosis item.
             switch (attributeName)
             {
                 case "OwnCompareState":
-                    ownCompareWithDlc = DiagnosisItemAttribute.OwnCompareState;
+                    diagnosisItemAttribute = DiagnosisItemAttribute.OwnCompareState;
                     break;
                 case "DiagComponentStateDetail":
-                    ownCompareWithDlc = DiagnosisItemAttribute.DiagComponentStateDetail;
+                    diagnosisItemAttribute = DiagnosisItemAttribute.DiagComponentStateDetail;
                     break;
                 default:
-                    ownCompareWithDlc = DiagnosisItemAttribute.None;
+                    diagnosisItemAttribute = DiagnosisItemAttribute.None;
                     break;
             }
 
             // The key is the resolved object's id plus the attribute kind. Two cookies for the
             // same pair therefore share one diagnosis item.
-            DiagnosisItemIdentifier diagnosisItemIdentifier = new DiagnosisItemIdentifier(coreObjectService.Id.ToString(), ownCompareWithDlc);
+            DiagnosisItemIdentifier diagnosisItemIdentifier = new DiagnosisItemIdentifier(coreObjectService.Id.ToString(), diagnosisItemAttribute);
 
             // A cached item is reused. Its EDD handle and attribute name stay as they were when it
             // was created.
