@@ -116,8 +116,7 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
                     CEddlApiWrapper.EDDL_GetObjectList(objList[i], EDDL_ATTRID.MENU_ITEMS, EDDL_CLASSID.IsMenuRef, this.m_EDDHandle, ref attList);
                     for (int j = 0; j < attList.Count; j++)
                     {
-                        string x = CEddlApiWrapper.EDDL_GetObjectName(attList[j]);
-                        ret.Add(x);
+                        ret.Add(CEddlApiWrapper.EDDL_GetObjectName(attList[j]));
                     }
                     break;
                 }
@@ -148,8 +147,7 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
                 // Example: if the last event fired 6 seconds ago, deltaT.TotalSeconds is 6, which
                 // is more than 5. The event is sent again even though the value is unchanged,
                 // which acts as a heartbeat.
-                long ticks = DateTime.UtcNow.Ticks - m_LastUpdateTimestamp.Ticks;
-                TimeSpan deltaT = new TimeSpan(ticks);
+                TimeSpan deltaT = DateTime.UtcNow - m_LastUpdateTimestamp;
 
                 if (!Object.Equals(attributeData, m_CachedAttributeValue) || deltaT.TotalSeconds > 5)
                 {
@@ -179,7 +177,7 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
                                                             (Int32)AttributeCharacteristic.SupportingModuleAttributes +
                                                             (Int32)AttributeCharacteristic.SupportingParameter);
                         }
-                        attributeChanged(this as Object, eventArgs);
+                        attributeChanged(this, eventArgs);
                         // The cache is updated only after the handlers return, so a throwing
                         // handler leaves the cache stale and the event fires again next cycle.
                         m_CachedAttributeValue = attributeData;
@@ -194,7 +192,7 @@ namespace Siemens.MC.Drives.Edd.HwConfiguration.Diagnostics.SDALGenericMCAddon
             EventHandler<AcfOnlineAccessEventArgsBase> attributeChanged = AttributeChangedEvent;
             if (attributeChanged != null && args != null)
             {
-                attributeChanged(this as Object, args);
+                attributeChanged(this, args);
             }
         }
         #region IDiagnosisItem Members
